@@ -21,7 +21,7 @@ namespace ImportPptx
     public static class ShapeExtention
     {
 
-        public static IEnumerable<OpenXmlElement> GetShapes(this IEnumerable<OpenXmlElement> childs)
+        public static List<OpenXmlElement> GetShapes(this IEnumerable<OpenXmlElement> childs)
         {
             return childs.ToList().Where(x => x.GetType().GetProperties().Where(y => y.Name == "NonVisualGraphicFrameProperties" || y.Name == "NonVisualPictureProperties" || y.Name == "NonVisualShapeProperties" || y.Name == "GroupShapeProperties" || y.Name == "NonVisualConnectionShapeProperties").Count() > 0)
                 .Where(x => x.GetType() != typeof(ShapeTree))
@@ -1040,7 +1040,7 @@ namespace ImportPptx
                                 text_properities["color"] = "#000000";
                             }
                             var textarr = first.GetText().splitByEn();
-                            if (textarr.Length > 0)
+                            if (textarr.Count > 0)
                             {
                                 foreach (var x in textarr)
                                 {

@@ -12,6 +12,8 @@ using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using HslColor = DocumentFormat.OpenXml.Drawing.HslColor;
+using ColorType = DocumentFormat.OpenXml.Drawing.ColorType;
 
 namespace ImportPptx
 {

@@ -571,8 +571,7 @@ namespace ImportPptx
                     try
                     {
                         var oleData = oleObjNode.GetFirstChild<OleObjectEmbed>();
-                        var vessel = slidePart.GetReferenceRelationship(oleObjNode.Id);
-                        resourceInfo res = vessel.CopyTo(ExternInfo.CreateInstance().resourceDir, "");
+                        resourceInfo res = oleData.IsNotNull() ? slidePart.GetPartById(oleObjNode.Id).CopyStreamTo(ExternInfo.CreateInstance().resourceDir) : slidePart.GetReferenceRelationship(oleObjNode.Id).CopyTo(ExternInfo.CreateInstance().resourceDir, "");
                         sp = sp.appendAdd(res.GetJson(shapeX.GetGraphicOffset().Zoom(), shapeX.GetGraphicExtent().Zoom()));
                     }
                     catch (Exception e)

@@ -1411,7 +1411,7 @@ namespace ImportPptx
             return r;
         }
 
-        public static resourceInfo CopyStreamTo(this ImagePart stream, string desDir, string name = "") {
+        public static resourceInfo CopyStreamTo(this OpenXmlPart stream, string desDir, string name = "") {
             resourceInfo r=new resourceInfo();
             try {
                 var destfile = stream.GetFileName().GetOutterFile( desDir);
@@ -1458,7 +1458,7 @@ namespace ImportPptx
             return stream.Uri.GetFileName( name);
         }
 
-        public static string GetFileName(this ImagePart imagepart)
+        public static string GetFileName(this OpenXmlPart imagepart)
         {
             return imagepart.Uri.GetFileName( "");
         }

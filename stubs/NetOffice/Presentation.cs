@@ -18,7 +18,12 @@ namespace NetOffice.PowerPointApi
         internal Presentation(byte[] content)
         {
             package.Write(content, 0, content.Length);
+            package.Position = 0;
             document = PresentationDocument.Open(package, true);
+            if (document.PresentationPart == null)
+            {
+                throw new FileFormatException("Not a presentation"); // Mono opens any stream as a new, empty package
+            }
         }
 
         public string Password { get; set; }
@@ -28,8 +33,7 @@ namespace NetOffice.PowerPointApi
         /// <summary>Writes the deck as it stands now, as a .pptx.</summary>
         public void SaveAs(string fileName, int fileFormat, int embedTrueTypeFonts)
         {
-            document.Save();
-            File.WriteAllBytes(fileName, package.ToArray());
+            document.SaveAs(fileName).Dispose();
         }
 
         public void Close()

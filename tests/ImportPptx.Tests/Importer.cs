@@ -128,6 +128,28 @@ namespace ImportPptx.Tests
                 + $"<p:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"{cx}\" cy=\"{cy}\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></p:spPr></p:pic>";
         }
 
+        /// <summary>A new slide after the others, on the first slide's layout.</summary>
+        public static SlidePart AddSlide(this PresentationDocument document)
+        {
+            var presentation = document.PresentationPart;
+            var slide = presentation.AddNewPart<SlidePart>();
+            slide.AddPart(document.Slide(0).SlideLayoutPart);
+            var ids = presentation.Presentation.SlideIdList;
+            ids.Append(new DocumentFormat.OpenXml.Presentation.SlideId { Id = ids.Elements<DocumentFormat.OpenXml.Presentation.SlideId>().Max(x => x.Id.Value) + 1, RelationshipId = presentation.GetIdOfPart(slide) });
+            return slide;
+        }
+
+        /// <summary>A PNG of the size given, made here.</summary>
+        public static string Png(int width, int height)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new System.Drawing.Bitmap(width, height))
+            {
+                bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            return file;
+        }
+
         public static string AddImage(this OpenXmlPartContainer part, string file)
         {
             var image = part is SlidePart slide ? slide.AddImagePart(ImageType(file)) : ((SlideLayoutPart)part).AddImagePart(ImageType(file));

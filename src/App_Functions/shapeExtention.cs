@@ -750,7 +750,7 @@ namespace ImportPptx
                             res["aligen"] = "center";
                             break;
                         case TextAlignmentTypeValues.Justified:
-                            res["align"] = "justified";
+                            res["aligen"] = "justified";
                             break;
                         default:
                             break;

@@ -29,6 +29,19 @@ namespace ImportPptx.Tests
         }
 
         [Fact]
+        public void PictureBoxWiderThanItsImageIsFittedToItsRatioAndKeptOnTheBoard()
+        {
+            var info = ExternInfo.CreateInstance();
+            info.resourceDir = Path.GetDirectoryName(Deck.Png(1, 1));
+            info.HhixSize = new SizeF(1920, 1080);
+            string png = Deck.Png(200, 100);
+
+            var json = new resourceInfo { resourceFile = Path.GetFileName(png), resourceExt = "png" }.GetJson(new PointF(10, 20), new SizeF(400, 100));
+
+            Assert.Equal("10,0,410,170", (string)json["BoundingBox"]); // 200 high, centred on the box, cut at the board's top
+        }
+
+        [Fact]
         public void VideoAudioAndEmbeddedDocument()
         {
             string deck = Deck.Make(d =>

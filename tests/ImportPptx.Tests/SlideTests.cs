@@ -97,7 +97,7 @@ namespace ImportPptx.Tests
                 + "</p:childTnLst></p:cTn></p:par></p:tnLst></p:timing>";
             string deck = Deck.Make(d => d.Slide(0).Write(Deck.Sp(2, "rect", paragraph) + Deck.Sp(3, "rect", paragraph, x: 0, y: 0) + Deck.Sp(4, "rect", paragraph, x: 0, y: 0, cx: 914400, cy: 914400), after: timing));
 
-            var items = new Importer().Import(deck).Items(0);
+            var items = new Importer().Import(deck, "1000,1000").Items(0);
 
             var ids = items.Select(x => (string)x["ID"]).ToArray();
             Assert.DoesNotContain("2", ids);
@@ -110,8 +110,8 @@ namespace ImportPptx.Tests
             Assert.Equal(new[] { "EFFECT_ZOOM", "OBJECT", "BEFORE", "1" }, new[] { "type", "direction", "trigger", "number" }.Select(k => (string)zoom[k]));
             var path = items[2]["animations"]["emphasis"];
             Assert.Equal(new[] { "EFFECT_PATH_CUSTOM", "AFTER", "2", "2" }, new[] { "type", "trigger", "number", "duration" }.Select(k => (string)path[k]));
-            // M 0 0, M 0 0, L 0.25 0.5 from the centre of the box 0,0-192,192 on a 1920x1080 slide
-            Assert.Equal(new[] { "96,96", "96,96", "576,636" }, JObject.Parse((string)path["info"])["anchors"].Select(x => (string)x["anchorPoint"]));
+            // M 0 0, M 0 0, L 0.25 0.5 of the 1000x562.5 slide, from the centre of the box 0,218.75-100,318.75
+            Assert.Equal(new[] { "50,268.75", "50,268.75", "300,550" }, JObject.Parse((string)path["info"])["anchors"].Select(x => (string)x["anchorPoint"]));
         }
 
         [Fact]

@@ -12,10 +12,10 @@ namespace ImportPptx.Tests
         public void RunsAndParagraphsCarryTheirProperties()
         {
             string deck = Deck.Make(d => d.Slide(0).Write(Deck.Sp(2, paragraphs:
-                "<a:p><a:pPr algn=\"ctr\"><a:buChar char=\"n\"/></a:pPr>"
+                "<a:p><a:pPr algn=\"ctr\"><a:lnSpc><a:spcPct val=\"150000\"/></a:lnSpc><a:spcBef><a:spcPts val=\"600\"/></a:spcBef><a:buChar char=\"n\"/></a:pPr>"
                 + "<a:r><a:rPr sz=\"2400\" b=\"1\" i=\"1\" u=\"sng\" strike=\"sngStrike\"><a:solidFill><a:srgbClr val=\"FF0000\"/></a:solidFill><a:latin typeface=\"Georgia\"/><a:ea typeface=\"SimHei\"/></a:rPr><a:t>Ab中文</a:t></a:r>"
                 + "<a:r><a:rPr baseline=\"30000\"/><a:t>2</a:t></a:r><a:r><a:rPr baseline=\"-25000\"/><a:t>x</a:t></a:r></a:p>"
-                + "<a:p><a:pPr><a:buAutoNum type=\"arabicPeriod\"/></a:pPr><a:r><a:t>n</a:t></a:r></a:p>")));
+                + "<a:p><a:pPr algn=\"just\"><a:buAutoNum type=\"arabicPeriod\"/></a:pPr><a:r><a:t>n</a:t></a:r></a:p>")));
 
             var text = new Importer().Import(deck).Items(0).Single();
 
@@ -23,7 +23,10 @@ namespace ImportPptx.Tests
             var first = text["txt"]["content"][0];
             Assert.Equal("center", (string)first["properties"]["aligen"]);
             Assert.Equal(-3, (int)first["properties"]["bullet"]["value"]);
-            Assert.Equal("number", (string)text["txt"]["content"][1]["properties"]["bullet"]["type"]);
+            Assert.StartsWith("precent:", (string)first["properties"]["linespacing"]);
+            Assert.StartsWith("point:", (string)first["properties"]["spacebefore"]);
+            var second = text["txt"]["content"][1]["properties"];
+            Assert.Equal(new[] { "justified", "number" }, new[] { (string)second["aligen"], (string)second["bullet"]["type"] });
             var line = (JArray)first["line"];
             Assert.Equal(new[] { "Ab", "中文", "2", "x" }, line.Select(x => (string)x["text"]));
             var latin = line[0]["properties"];

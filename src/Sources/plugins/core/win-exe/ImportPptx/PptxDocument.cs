@@ -539,8 +539,8 @@ namespace ImportPptx
             //目标坐标转换
             double x = shapeCenterX + dx * slideWidth;
             double y = shapeCenterY + dy * slideHeight;
-            x = (shapeCenterX + dx * slideWidth * ExternInfo.CreateInstance().zoomInOut.X() + ExternInfo.CreateInstance().zoomOffset.Width);
-            y = (shapeCenterY + dy * slideHeight * ExternInfo.CreateInstance().zoomInOut.Y()+ ExternInfo.CreateInstance().zoomOffset.Height);
+            x = (shapeCenterX + dx * slideWidth * ExternInfo.CreateInstance().zoomInOut.X());
+            y = (shapeCenterY + dy * slideHeight * ExternInfo.CreateInstance().zoomInOut.Y());
 
             JObject anchorObj = new JObject();
             anchorObj["anchorPoint"] = string.Format("{0:0.###},{1:0.###}", x, y);

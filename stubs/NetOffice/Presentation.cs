@@ -33,7 +33,7 @@ namespace NetOffice.PowerPointApi
         /// <summary>Writes the deck as it stands now, as a .pptx.</summary>
         public void SaveAs(string fileName, int fileFormat, int embedTrueTypeFonts)
         {
-            document.SaveAs(fileName).Dispose();
+            document.Clone(fileName).Dispose();
         }
 
         public void Close()

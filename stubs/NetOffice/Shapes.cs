@@ -61,7 +61,6 @@ namespace NetOffice.PowerPointApi
         /// <summary>In degrees.</summary>
         public float Rotation
         {
-            get => ((xfrm as A.Transform2D)?.Rotation ?? (xfrm as A.TransformGroup)?.Rotation ?? 0) / 60000f;
             set
             {
                 if (xfrm is A.Transform2D transform) transform.Rotation = (int)(value * 60000);

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace ImportPptx.Tests

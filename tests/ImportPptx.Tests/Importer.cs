@@ -150,19 +150,14 @@ namespace ImportPptx.Tests
             return file;
         }
 
-        public static string AddImage(this OpenXmlPartContainer part, string file)
+        public static string AddImage(this SlidePart slide, string file)
         {
-            var image = part is SlidePart slide ? slide.AddImagePart(ImageType(file)) : ((SlideLayoutPart)part).AddImagePart(ImageType(file));
+            var image = slide.AddImagePart(Path.GetExtension(file) == ".emf" ? ImagePartType.Emf : ImagePartType.Png);
             using (var stream = File.OpenRead(file))
             {
                 image.FeedData(stream);
             }
-            return part.GetIdOfPart(image);
-        }
-
-        private static ImagePartType ImageType(string file)
-        {
-            return Path.GetExtension(file) == ".emf" ? ImagePartType.Emf : ImagePartType.Png;
+            return slide.GetIdOfPart(image);
         }
     }
 }

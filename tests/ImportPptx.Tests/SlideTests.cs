@@ -44,7 +44,10 @@ namespace ImportPptx.Tests
 
             string document = (string)run.Slides[0]["document"];
             Assert.Equal(document, (string)run.Slides[2]["document"]);
-            Assert.Equal(new[] { 2160, 1215 }, new[] { 0, 1 }.Select(i => { using (var png = System.Drawing.Image.FromFile(run.Resource(run.Slides[0]))) return i == 0 ? png.Width : png.Height; }));
+            using (var png = System.Drawing.Image.FromFile(run.Resource(run.Slides[0])))
+            {
+                Assert.Equal(new System.Drawing.Size(2160, 1215), png.Size);
+            }
             Assert.Equal("", (string)run.Slides[1]["document"]); // slide 2 is on another layout
         }
 

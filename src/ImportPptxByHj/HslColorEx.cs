@@ -72,9 +72,9 @@ namespace ImportPptx
                 clrHh = (int)(clrHl * 360.0);
             }
 
-            this.HueValue.Value = (int)clrHh;
-            this.SatValue.Value = (int)(clrSs * 100.0);
-            this.LumValue.Value = (int)(clrLl * 100.0);
+            this.HueValue.Value = (int)(clrHh * 60000);
+            this.SatValue.Value = (int)(clrSs * 100000.0);
+            this.LumValue.Value = (int)(clrLl * 100000.0);
         }
 
         public void applyLumModulation(int value)

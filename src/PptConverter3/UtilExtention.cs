@@ -802,7 +802,10 @@ namespace ImportPptx
         {
             Color r = Color.Black;
             double f, v, z;
-            double H = (int)color.HueValue % 360, S = (int)color.SatValue / 100d, L = (int)color.LumValue / 100d;
+            double H = (int)color.HueValue / 60000d % 360, S = (int)color.SatValue / 100000d, L = (int)color.LumValue / 100000d;
+            double V = L + S * Math.Min(L, 1 - L); // HSL as the value and saturation of the HSV form below
+            S = V == 0 ? 0 : 2 * (1 - L / V);
+            L = V;
             if (S == 0)
             {
                 f = L;
@@ -897,7 +900,7 @@ namespace ImportPptx
         public static Color Get(this RgbColorModelPercentage color)
         {
             Color r = Color.Black;
-            return Color.FromArgb((int)color.RedPortion, (int)color.GreenPortion, (int)color.BluePortion);
+            return Color.FromArgb((int)(color.RedPortion * 255L / 100000), (int)(color.GreenPortion * 255L / 100000), (int)(color.BluePortion * 255L / 100000));
         }
         public static Color Get(this Color2Type color)
         {
@@ -1216,9 +1219,9 @@ namespace ImportPptx
             {
                 double tintv = tint.Val.Value / 100000d;
                 var ori = r;
-                var R = ori.R + (255 - ori.R) * tintv;
-                var G = ori.G + (255 - ori.G) * tintv;
-                var B = ori.B + (255 - ori.B) * tintv;
+                var R = ori.R + (255 - ori.R) * (1 - tintv);
+                var G = ori.G + (255 - ori.G) * (1 - tintv);
+                var B = ori.B + (255 - ori.B) * (1 - tintv);
                 r = Color.FromArgb((int)Math.Round(R), (int)Math.Round(G), (int)Math.Round(B));
             }
 

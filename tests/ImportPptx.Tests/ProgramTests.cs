@@ -84,6 +84,9 @@ namespace ImportPptx.Tests
             string text = Path.GetTempFileName();
             File.WriteAllText(text, "not a deck");
             Assert.Equal(-13, new Importer().Import(text).ExitCode);
+            string cut = Path.GetTempFileName();
+            File.WriteAllBytes(cut, File.ReadAllBytes(Deck.Base).Take(20000).ToArray());
+            Assert.Equal(-18, new Importer().Import(cut).ExitCode); // a deck cut short: its zip has no directory
             string empty = Deck.Make(d => d.PresentationPart.Presentation.SlideIdList.Remove());
             Assert.Equal(-17, new Importer().Import(empty).ExitCode);
             var run = new Importer();

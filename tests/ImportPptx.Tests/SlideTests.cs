@@ -118,6 +118,17 @@ namespace ImportPptx.Tests
         }
 
         [Fact]
+        public void ShapesSharingAnIdAreBothKept()
+        {
+            string deck = Deck.Make(d => d.Slide(0).Write(Deck.Sp(2, "rect", "<a:p><a:r><a:t>a</a:t></a:r></a:p>") + Deck.Sp(2, "rect", "<a:p><a:r><a:t>b</a:t></a:r></a:p>", x: 0, y: 0)));
+
+            var items = new Importer().Import(deck).Items(0);
+
+            Assert.Equal(new[] { "a", "b" }, items.Select(x => (string)x["txt"]["content"][0]["line"][0]["text"]));
+            Assert.NotEqual((string)items[0]["ID"], (string)items[1]["ID"]);
+        }
+
+        [Fact]
         public void HyperlinksAndActions()
         {
             string Link(int id, string hlink) => Deck.Sp(id, "rect", "<a:p><a:r><a:t>l</a:t></a:r></a:p>", cNvPrInner: hlink);

@@ -38,6 +38,20 @@ namespace ImportPptx.Tests
         }
 
         [Fact]
+        public void ColoursOfEveryModelReachTheRuns()
+        {
+            string Run(string colour) => $"<a:r><a:rPr><a:solidFill>{colour}</a:solidFill></a:rPr><a:t>c</a:t></a:r>";
+            string deck = Deck.Make(d => d.Slide(0).Write(Deck.Sp(2, paragraphs: "<a:p>"
+                + Run("<a:hslClr hue=\"7200000\" sat=\"100000\" lum=\"25000\"/>") + Run("<a:scrgbClr r=\"0\" g=\"0\" b=\"100000\"/>")
+                + Run("<a:schemeClr val=\"hlink\"><a:tint val=\"25000\"/></a:schemeClr>") + Run("<a:schemeClr val=\"accent2\"><a:lumMod val=\"100000\"/></a:schemeClr>") + "</a:p>")));
+
+            var line = (JArray)new Importer().Import(deck).Items(0).Single()["txt"]["content"][0]["line"];
+
+            // hsl(120, 100%, 25%); scRGB blue; a 25% tint of hlink #0000FF is a quarter of it over white; accent2 #C0504D back through HSL, at the 96% of its luminance that applyLumModulation keeps
+            Assert.Equal(new[] { "#007F00", "#0000FF", "#BFBFFF", "#BD4745" }, line.Select(x => (string)x["properties"]["color"]));
+        }
+
+        [Fact]
         public void PlaceholderTextTakesWhatItLacksFromLayoutMasterAndTheme()
         {
             string deck = Deck.Make(d =>

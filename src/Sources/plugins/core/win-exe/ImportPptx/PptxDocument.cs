@@ -70,6 +70,7 @@ namespace ImportPptx
                     catch (Exception e)
                     {
                         AppLogger.LogEx("new-PptxDocument-OpenXml.Open", e);
+                        errorCode = Constants.ID_FILE_IMPORT_ERR_OPEN_EXCEPTION;
                     }
                 }
             }
@@ -653,7 +654,7 @@ namespace ImportPptx
                 updateAnimationTargetShapeId(animationsJson, "disappearance", newId);
                 updateAnimationTargetShapeId(animationsJson, "emphasis", newId);
 
-                oldNewShapeIdMap.Add(oldID, newId);
+                oldNewShapeIdMap[oldID] = newId;
             }
 
             foreach (JObject shapeObj in shapeArray)

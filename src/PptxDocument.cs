@@ -312,7 +312,7 @@ namespace ImportPptx
                 }
                 else
                 {
-                    errorCode = -17;
+                    errorCode = Constants.ID_FILE_IMPORT_ERR_FILE_IS_EMPTY;
                 }
             }
             return str;

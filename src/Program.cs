@@ -52,7 +52,7 @@ namespace ImportPptx
                 } 
             } catch (Exception ex) {
                 AppLogger.LogEx("Program.Main exception:", ex); 
-                exitCode = -18;
+                exitCode = Constants.ID_FILE_IMPORT_ERR_OPEN_EXCEPTION;
             }
             Environment.Exit(exitCode); 
         }

@@ -286,7 +286,7 @@ namespace ImportPptx
                             slideObject.appendAdd(effect);
 
                             //取得当前slide的animation内容
-                            JArray animationArray = slidePart.GetAnimalList();
+                            JArray animationArray = slidePart.GetAnimationList();
                             
                             JArray shapeArray = slidePart.GetShapes(id.Id.Value, document);
                             JObject backGround = slidePart.GetBackGround(id.Id.Value);

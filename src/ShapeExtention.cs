@@ -185,11 +185,11 @@ namespace ImportPptx
                     //   </a:graphic>
                     // </p:graphicFrame>
 
-                    var Pictures = shapeX.Descendants<DocumentFormat.OpenXml.Presentation.Picture>().FirstOrDefault();
+                    var picture = shapeX.Descendants<DocumentFormat.OpenXml.Presentation.Picture>().FirstOrDefault();
                     uint pictId = 0;
-                    if (Pictures != null && Pictures.NonVisualPictureProperties != null && Pictures.NonVisualPictureProperties.NonVisualDrawingProperties != null)
+                    if (picture != null && picture.NonVisualPictureProperties != null && picture.NonVisualPictureProperties.NonVisualDrawingProperties != null)
                     {
-                        pictId = (uint)Pictures.NonVisualPictureProperties.NonVisualDrawingProperties.Id;
+                        pictId = (uint)picture.NonVisualPictureProperties.NonVisualDrawingProperties.Id;
                     }
                     if (pictId != 0)
                     {
@@ -416,14 +416,14 @@ namespace ImportPptx
                     {
                         //自定义形状
                         resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, shapeX.GetShapeId());
-                        NetOffice.PowerPointApi.Shape spShpVsl = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
-                        sp = sp.appendAdd(res.GetJson(spShpVsl.GetOffset().Zoom(), spShpVsl.GetExtend().Zoom()));
+                        NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
+                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
                     }
                     else if (shapeX.ShapeProperties.GetFirstChild<PresetGeometry>().IsNotNull() && !((shapeX.ShapeProperties.GetFirstChild<PresetGeometry>().Preset == ShapeTypeValues.Rectangle) && (!string.IsNullOrEmpty(shapeX.InnerText))))
                     {
                         resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, shapeX.GetShapeId());
-                        NetOffice.PowerPointApi.Shape spShpVsl = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
-                        sp = sp.appendAdd(res.GetJson(spShpVsl.GetOffset().Zoom(), spShpVsl.GetExtend().Zoom()));
+                        NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
+                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
                     }
                     else if (!string.IsNullOrEmpty(shapeX.InnerText))
                     {
@@ -433,8 +433,8 @@ namespace ImportPptx
                     else
                     {
                         resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, shapeX.GetShapeId());
-                        NetOffice.PowerPointApi.Shape spShpVsl = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
-                        sp = sp.appendAdd(res.GetJson(spShpVsl.GetOffset().Zoom(), spShpVsl.GetExtend().Zoom()));
+                        NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
+                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
                     }
                 }
             }
@@ -496,26 +496,26 @@ namespace ImportPptx
         public static JObject GetObject(this Picture shapeX, uint slideId, PresentationDocument openXmlDoc)
         {
             JObject sp = new JObject();
-            sp["ID"] = shapeX.GetPicturId().GetStr();
+            sp["ID"] = shapeX.GetPictureId().GetStr();
             sp["transparent"] = "0";
             JObject spInfo = shapeX.GetPictureInfo(openXmlDoc);
             sp = sp.appendAdd(spInfo);
-            var vesselFromFile = shapeX.NonVisualPictureProperties.ApplicationNonVisualDrawingProperties.GetFirstChild<VideoFromFile>();
+            var videoFromFile = shapeX.NonVisualPictureProperties.ApplicationNonVisualDrawingProperties.GetFirstChild<VideoFromFile>();
             var slidePart = shapeX.GetSlidePart();
-            if (!vesselFromFile.IsNull())
+            if (!videoFromFile.IsNull())
             {
                 //视频
-                var vessel = slidePart.GetReferenceRelationship(vesselFromFile.Link.Value);
+                var relationship = slidePart.GetReferenceRelationship(videoFromFile.Link.Value);
                 StringValue name = shapeX.NonVisualPictureProperties.NonVisualDrawingProperties.Name;
-                resourceInfo res = vessel.CopyTo(ExternInfo.CreateInstance().resourceDir, name);
+                resourceInfo res = relationship.CopyTo(ExternInfo.CreateInstance().resourceDir, name);
                 sp = sp.appendAdd(res.GetJson(shapeX.GetPictureOffset().Zoom(), shapeX.GetPictureExtent().Zoom()));
             }
             var audioFromFile = shapeX.NonVisualPictureProperties.ApplicationNonVisualDrawingProperties.GetFirstChild<AudioFromFile>();
             if (!audioFromFile.IsNull())
             {
                 //音频
-                var vessel = slidePart.GetReferenceRelationship(audioFromFile.Link.Value);
-                resourceInfo res = vessel.CopyTo(ExternInfo.CreateInstance().resourceDir, "");
+                var relationship = slidePart.GetReferenceRelationship(audioFromFile.Link.Value);
+                resourceInfo res = relationship.CopyTo(ExternInfo.CreateInstance().resourceDir, "");
                 sp = sp.appendAdd(res.GetJson(shapeX.GetPictureOffset().Zoom(), shapeX.GetPictureExtent().Zoom()));
             }
             if (!sp.ContainsKey("Type"))
@@ -523,9 +523,9 @@ namespace ImportPptx
                 if (ExternInfo.CreateInstance().presentation != null)
                 {
                     //如果有NetOffice版本的presentation则会取用过来			
-                    resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, ShapeExtention.GetPicturId(shapeX));
-                    NetOffice.PowerPointApi.Shape shpPic = ExternInfo.CreateInstance().presentation.GetShape(slideId, ShapeExtention.GetPicturId(shapeX));
-                    sp = sp.appendAdd(res.GetJson(shpPic.GetOffset().Zoom(), shpPic.GetExtend().Zoom()));
+                    resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, ShapeExtention.GetPictureId(shapeX));
+                    NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, ShapeExtention.GetPictureId(shapeX));
+                    sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
                 }
                 else
                 {
@@ -540,8 +540,8 @@ namespace ImportPptx
                     }
                     if (!shapeX.BlipFill.Blip.Link.IsNull())
                     {
-                        var vessel = slidePart.GetReferenceRelationship(shapeX.BlipFill.Blip.Link);
-                        resourceInfo res = vessel.CopyTo(ExternInfo.CreateInstance().resourceDir, "");
+                        var relationship = slidePart.GetReferenceRelationship(shapeX.BlipFill.Blip.Link);
+                        resourceInfo res = relationship.CopyTo(ExternInfo.CreateInstance().resourceDir, "");
                         sp = sp.appendAdd(res.GetJson(shapeX.GetPictureOffset().Zoom(), shapeX.GetPictureExtent().Zoom()));
                     }
                 }
@@ -1010,33 +1010,33 @@ namespace ImportPptx
                             var first = pitems.Take(1).First();
                             pitems.Remove(first);
                             //每一个Paragraph都获得property
-                            JObject text_properities = first.Get(theme, defRunProperties);
-                            ProcessSubscript(first, text_properities);
+                            JObject textProperties = first.Get(theme, defRunProperties);
+                            ProcessSubscript(first, textProperties);
                             //处理TextShape样式
-                            UpdateTextShapeLevelProperties(pitem, text_properities, defaultTextParagraphProperties);
+                            UpdateTextShapeLevelProperties(pitem, textProperties, defaultTextParagraphProperties);
                             //处理TextShape主题样式
-                            UpdateTextShapeThemeDefaultProperties(text_properities, theme);
+                            UpdateTextShapeThemeDefaultProperties(textProperties, theme);
                             //处理母版中TextShape和Themes的样式
-                            UpdateTextShapeLevelProperties(pitem, text_properities, defaultMasterTextParagraphProperties);
+                            UpdateTextShapeLevelProperties(pitem, textProperties, defaultMasterTextParagraphProperties);
 
                             //如果还没有字号则默认为18
-                            if (Convert.ToDouble(text_properities["fontsize"]) == 0)
+                            if (Convert.ToDouble(textProperties["fontsize"]) == 0)
                             {
                                 float fontSize = 18;
-                                text_properities["fontsize"] = fontSize.Zoom();
+                                textProperties["fontsize"] = fontSize.Zoom();
                             }
 
-                            if (string.IsNullOrEmpty(Convert.ToString(text_properities["latinFamily"])))
+                            if (string.IsNullOrEmpty(Convert.ToString(textProperties["latinFamily"])))
                             {
-                                text_properities["latinFamily"] = "Calibri";
+                                textProperties["latinFamily"] = "Calibri";
                             }
-                            if (string.IsNullOrEmpty(Convert.ToString(text_properities["eastAsianFamily"])))
+                            if (string.IsNullOrEmpty(Convert.ToString(textProperties["eastAsianFamily"])))
                             {
-                                text_properities["eastAsianFamily"] = "宋体";
+                                textProperties["eastAsianFamily"] = "宋体";
                             }
-                            if (string.IsNullOrEmpty(Convert.ToString(text_properities["color"])))
+                            if (string.IsNullOrEmpty(Convert.ToString(textProperties["color"])))
                             {
-                                text_properities["color"] = "#000000";
+                                textProperties["color"] = "#000000";
                             }
                             var textarr = first.GetText().splitByEn();
                             if (textarr.Count > 0)
@@ -1045,18 +1045,18 @@ namespace ImportPptx
                                 {
                                     JObject text = new JObject();
                                     text["text"] = x;
-                                    text["properties"] = text_properities.DeepClone();
+                                    text["properties"] = textProperties.DeepClone();
                                     if (x.Length > 0)
                                     {
-                                        bool isChina = false;
+                                        bool isLatin = false;
                                         //En的范围0x0000~0x00FF
                                         //CN >0xff 
                                         char firstchar = x.ToCharArray()[0];
                                         if (firstchar >= '\u0000' && firstchar <= '\u00FF')
                                         {
-                                            isChina = true;
+                                            isLatin = true;
                                         }
-                                        if (isChina)
+                                        if (isLatin)
                                         {
                                             text["properties"]["family"] = text["properties"]["latinFamily"];
                                         }
@@ -1093,11 +1093,11 @@ namespace ImportPptx
         /// <summary>
         /// 处理上标和下标
         /// </summary>
-        /// <param name="rffWhile"></param>
+        /// <param name="runOrField"></param>
         /// <param name="propertiesJson"></param>
-        private static void ProcessSubscript(OpenXmlElement rffWhile, JObject propertiesJson)
+        private static void ProcessSubscript(OpenXmlElement runOrField, JObject propertiesJson)
         {
-            if (rffWhile == null)
+            if (runOrField == null)
             {
                 return;
             }
@@ -1106,7 +1106,7 @@ namespace ImportPptx
             if (runProperties == null)
             {
                 //文本 有些行间公式字体也属于Run类型
-                var txtRun = rffWhile as Run;
+                var txtRun = runOrField as Run;
                 if (txtRun != null)
                 {
                     runProperties = txtRun.RunProperties;
@@ -1115,7 +1115,7 @@ namespace ImportPptx
             if (runProperties == null)
             {
                 //域
-                var txtField = rffWhile as Field;
+                var txtField = runOrField as Field;
                 if (txtField != null)
                 {
                     runProperties = txtField.RunProperties;
@@ -1399,7 +1399,7 @@ namespace ImportPptx
             }
             return res;
         }
-        public static SizeF GetGroupShapeOExtent(this GroupShape shapeX)
+        public static SizeF GetGroupShapeExtent(this GroupShape shapeX)
         {
             SizeF res = new SizeF();
             if (!shapeX.GroupShapeProperties.TransformGroup.IsNull())
@@ -1410,9 +1410,9 @@ namespace ImportPptx
         }
         public static PointF GetShapeOffset(this Shape shapeX)
         {
-            return shapeX.Get2Info().Offset.Get();
+            return shapeX.GetTransform2D().Offset.Get();
         }
-        public static Transform2D Get2Info(this Picture shapeX)
+        public static Transform2D GetTransform2D(this Picture shapeX)
         {
             Transform2D result = null;
             if (shapeX.IsNotNull() && shapeX.ShapeProperties.Transform2D.IsNotNull())
@@ -1433,7 +1433,7 @@ namespace ImportPptx
 
             return result;
         }
-        public static Transform2D Get2Info(this Shape shapeX)
+        public static Transform2D GetTransform2D(this Shape shapeX)
         {
             Transform2D result = null;
             if (shapeX != null && shapeX.ShapeProperties != null && shapeX.ShapeProperties.Transform2D.IsNotNull())
@@ -1460,7 +1460,7 @@ namespace ImportPptx
         }
         public static SizeF GetShapeExtent(this Shape shapeX)
         {
-            return shapeX.Get2Info().Extents.Get();
+            return shapeX.GetTransform2D().Extents.Get();
         }
         public static JObject GetShapeInfo(this Shape shapeX, PresentationDocument openXmlDoc)
         {
@@ -1474,7 +1474,7 @@ namespace ImportPptx
                 JObject hyper = shapeX.NonVisualShapeProperties.NonVisualDrawingProperties.HyperlinkOnClick.Get(shapeX.GetSlidePart(), openXmlDoc);
                 result.appendAdd(hyper);
             }
-            var transform = shapeX.Get2Info();
+            var transform = shapeX.GetTransform2D();
             if (!transform.IsNull())
             {
                 SizeF size = transform.Extents.Get().Zoom();
@@ -1511,11 +1511,11 @@ namespace ImportPptx
         /// <returns></returns>
         public static PointF GetPictureOffset(this Picture shapeX)
         {
-            return shapeX.Get2Info().Offset.Get();
+            return shapeX.GetTransform2D().Offset.Get();
         }
         public static SizeF GetPictureExtent(this Picture shapeX)
         {
-            return shapeX.Get2Info().Extents.Get();
+            return shapeX.GetTransform2D().Extents.Get();
         }
         /// <summary>
         /// 获取Picture的Info部分
@@ -1528,7 +1528,7 @@ namespace ImportPptx
             JObject result = new JObject();
             var hyper = shapeX.NonVisualPictureProperties.NonVisualDrawingProperties.HyperlinkOnClick.Get(shapeX.GetSlidePart(), openXmlDoc);
             result.appendAdd(hyper);
-            var info = shapeX.Get2Info();
+            var info = shapeX.GetTransform2D();
             if (info.IsNotNull())
             {
                 SizeF size = info.Extents.Get().Zoom();
@@ -1735,7 +1735,7 @@ namespace ImportPptx
         {
             return (uint)shape.NonVisualConnectionShapeProperties.NonVisualDrawingProperties.Id;
         }
-        public static uint GetPicturId(this Picture shape)
+        public static uint GetPictureId(this Picture shape)
         {
             return (uint)shape.NonVisualPictureProperties.NonVisualDrawingProperties.Id;
         }

@@ -117,18 +117,18 @@ namespace ImportPptx
             if ( background != null && background.BackgroundProperties != null )
             {
                 //图片类型背景
-                A.BlipFill backgourndBlipFill = background.BackgroundProperties.GetFirstChild<A.BlipFill>();
-                if ( backgourndBlipFill != null )
+                A.BlipFill backgroundBlipFill = background.BackgroundProperties.GetFirstChild<A.BlipFill>();
+                if ( backgroundBlipFill != null )
                 {
-                    if ( backgourndBlipFill.Blip.Embed != null )
+                    if ( backgroundBlipFill.Blip.Embed != null )
                     {
-                        var resourcePart = backgroundResourcePart.GetPartById(backgourndBlipFill.Blip.Embed);
+                        var resourcePart = backgroundResourcePart.GetPartById(backgroundBlipFill.Blip.Embed);
                         var resourceInfo = (resourcePart as ImagePart).CopyStreamTo(ExternInfo.CreateInstance().resourceDir);
                         backgroundJson["document"] = resourceInfo.resourceFile;
                     }
-                    if ( backgourndBlipFill.Blip.Link != null )
+                    if ( backgroundBlipFill.Blip.Link != null )
                     {
-                        var resourcePart = backgroundResourcePart.GetReferenceRelationship(backgourndBlipFill.Blip.Link);
+                        var resourcePart = backgroundResourcePart.GetReferenceRelationship(backgroundBlipFill.Blip.Link);
                         var resourceInfo = (resourcePart as ExternalRelationship).CopyTo(ExternInfo.CreateInstance().resourceDir);
                         backgroundJson["document"] = resourceInfo.resourceFile;
                     }
@@ -472,7 +472,7 @@ namespace ImportPptx
         #region 动作动画
         
 
-        public static JArray GetAnimalList(this SlidePart slide)
+        public static JArray GetAnimationList(this SlidePart slide)
         {
             JArray resultArray = new JArray();
 
@@ -506,12 +506,12 @@ namespace ImportPptx
                         DocumentFormat.OpenXml.Presentation.TimeNodePresetClassValues pptAnimationCategory = (DocumentFormat.OpenXml.Presentation.TimeNodePresetClassValues)ctn.PresetClass;
                         int pptAnimationType = (int)ctn.PresetId;
                         int pptAnimationDirection = (int)ctn.PresetSubtype;
-                        DocumentFormat.OpenXml.Presentation.TimeNodeValues pptAnimalTrigger = (DocumentFormat.OpenXml.Presentation.TimeNodeValues)ctn.NodeType;
-                        double delayTime_0 = 0;     //动画的延时
+                        DocumentFormat.OpenXml.Presentation.TimeNodeValues pptAnimationTrigger = (DocumentFormat.OpenXml.Presentation.TimeNodeValues)ctn.NodeType;
+                        double delayTime = 0;     //动画的延时
                         var delayCondition = ctn.StartConditionList.GetFirstChild<DocumentFormat.OpenXml.Presentation.Condition>();
                         if ( UtilExtention.IsNotNull(delayCondition) )
                         {
-                            delayTime_0 = Double.Parse(delayCondition.Delay);
+                            delayTime = Double.Parse(delayCondition.Delay);
                         }
 
                         double durationTime = 1000; //动画的持续时间
@@ -556,7 +556,7 @@ namespace ImportPptx
 
                         //触发类型，CLICK、以上一步开始时、以上一步完成后
                         string trigger = "";
-                        switch ( pptAnimalTrigger )
+                        switch ( pptAnimationTrigger )
                         {
                             case DocumentFormat.OpenXml.Presentation.TimeNodeValues.ClickEffect:
                             trigger = "CLICK";
@@ -588,10 +588,10 @@ namespace ImportPptx
                         {
                             bravevioAnimationType = "EFFECT_PATH_CUSTOM";
                             bravevioAnimationDirection = "";
-                            var ccmm = ctn.Descendants<DocumentFormat.OpenXml.Presentation.AnimateMotion>().FirstOrDefault();
-                            if ( UtilExtention.IsNotNull(ccmm) )
+                            var animateMotion = ctn.Descendants<DocumentFormat.OpenXml.Presentation.AnimateMotion>().FirstOrDefault();
+                            if ( UtilExtention.IsNotNull(animateMotion) )
                             {
-                                path = ccmm.Path;
+                                path = animateMotion.Path;
                             }                            
                         } //动画入场和退出效果
                         else if ( category.Equals("APPEARANCE") || category.Equals("DISAPPEARANCE") )
@@ -617,7 +617,7 @@ namespace ImportPptx
                             aniJson["category"] = category; //动画的进入和退出效果，或者路径动画
                             aniJson["trigger"] = trigger; //动画的触发类型 CLICK  BEFORE   AFTER
                             aniJson["duration"] = durationTime / 1000 + ""; //动画的持续时间
-                            aniJson["delay"] = delayTime_0 / 1000 + ""; //动画的延时                        
+                            aniJson["delay"] = delayTime / 1000 + ""; //动画的延时                        
                             //动画触发源
                             aniJson["trigger_source"] = triggerSource;
                             if ( triggerSource.Equals("PAGEKEY") )

@@ -278,15 +278,15 @@ namespace ImportPptx
             return text;
         }
 
-        private static Dictionary<string, string> slideUrlSlideIdDict__ = null;
-        private static List<string> slideUrlList__ = null;
-        private static int curSlideIndex__ = -1;
+        private static Dictionary<string, string> g_slideUrlSlideIdDict = null;
+        private static List<string> g_slideUrlList = null;
+        private static int g_curSlideIndex = -1;
 
         private static Dictionary<string, string> GetSlideUrlSlideIdDict(PresentationDocument openXmlDoc)
         {
-            if (slideUrlSlideIdDict__ == null)
+            if (g_slideUrlSlideIdDict == null)
             {
-                slideUrlSlideIdDict__ = new Dictionary<string, string>();
+                g_slideUrlSlideIdDict = new Dictionary<string, string>();
                 if (openXmlDoc != null)
                 {
                     foreach (var item in openXmlDoc.PresentationPart.Presentation.SlideIdList)
@@ -294,18 +294,18 @@ namespace ImportPptx
                         var si = (DocumentFormat.OpenXml.Presentation.SlideId)item;
                         var slidePart = (SlidePart)openXmlDoc.PresentationPart.GetPartById(si.RelationshipId);
                         var suri = slidePart.Uri.ToString();
-                        slideUrlSlideIdDict__.Add(suri, si.Id);
+                        g_slideUrlSlideIdDict.Add(suri, si.Id);
                     }
                 }
             }
-            return slideUrlSlideIdDict__;
+            return g_slideUrlSlideIdDict;
         }
 
         private static List<string> GetSlideUrlList(PresentationDocument openXmlDoc)
         {
-            if (slideUrlList__ == null)
+            if (g_slideUrlList == null)
             {
-                slideUrlList__ = new List<string>();
+                g_slideUrlList = new List<string>();
                 if (openXmlDoc != null)
                 {
                     foreach (var item in openXmlDoc.PresentationPart.Presentation.SlideIdList)
@@ -313,20 +313,20 @@ namespace ImportPptx
                         var si = (DocumentFormat.OpenXml.Presentation.SlideId)item;
                         var slidePart = (SlidePart)openXmlDoc.PresentationPart.GetPartById(si.RelationshipId);
                         var suri = slidePart.Uri.ToString();
-                        slideUrlList__.Add(suri);
+                        g_slideUrlList.Add(suri);
                     }
                 }
             }
-            return slideUrlList__;
+            return g_slideUrlList;
         }
 
         private static int GetCurSlideIndex(PresentationDocument openXmlDoc, SlidePart curSlide)
         {
             if (curSlide != null)
             {
-                curSlideIndex__ = GetSlideUrlList(openXmlDoc).IndexOf(curSlide.Uri.ToString());
+                g_curSlideIndex = GetSlideUrlList(openXmlDoc).IndexOf(curSlide.Uri.ToString());
             }
-            return curSlideIndex__;
+            return g_curSlideIndex;
         }
 
         private static string GetTargetSlideId(PresentationDocument openXmlDoc, SlidePart curSlide, string targetSlide)
@@ -648,8 +648,8 @@ namespace ImportPptx
 
         public static SizeF GetSize(this string str)
         {
-            var sidstr = str.Split(',');
-            return new SizeF(Convert.ToSingle( sidstr.First()), Convert.ToSingle( sidstr.Last()));
+            var sizeParts = str.Split(',');
+            return new SizeF(Convert.ToSingle( sizeParts.First()), Convert.ToSingle( sizeParts.Last()));
         }
 
 
@@ -712,8 +712,8 @@ namespace ImportPptx
             }
             val["latinFamily"] = latinFamily;
             val["eastAsianFamily"] = eaFamily;
-            val["bold"] = ((properties.Bold).Get2());
-            val["italic"] = ((properties.Italic).Get2());
+            val["bold"] = ((properties.Bold).IsTrue());
+            val["italic"] = ((properties.Italic).IsTrue());
                 
             val["spacing"] = (properties.Spacing.Get());
             val["underline"] = (properties.Underline.IsNotNull() && properties.Underline.Value!=TextUnderlineValues.None);
@@ -744,7 +744,7 @@ namespace ImportPptx
             }
             return r;
         }
-        public static bool Get2(this BooleanValue value)
+        public static bool IsTrue(this BooleanValue value)
         {
             bool r = false;
             if (!value.IsNull() && value)
@@ -801,16 +801,16 @@ namespace ImportPptx
         public static Color Get(this HslColor color)
         {
             Color r = Color.Black;
-            double f, v, z;
+            double red, green, blue;
             double H = (int)color.HueValue / 60000d % 360, S = (int)color.SatValue / 100000d, L = (int)color.LumValue / 100000d;
             double V = L + S * Math.Min(L, 1 - L); // HSL as the value and saturation of the HSV form below
             S = V == 0 ? 0 : 2 * (1 - L / V);
             L = V;
             if (S == 0)
             {
-                f = L;
-                v = L;
-                z = L;
+                red = L;
+                green = L;
+                blue = L;
             }
             else
             {
@@ -818,60 +818,60 @@ namespace ImportPptx
                 int i = (int)Math.Floor(dh);
                 var df = dh - i;
                 var p = L * (1 - S);
-                var r1 = L * (1 - S * df);
+                var q = L * (1 - S * df);
                 var t = L * (1 - S * (1 - df));
                 switch (i)
                 {
                     case 0:
                         {
-                            f = L;
-                            v = t;
-                            z = p;
+                            red = L;
+                            green = t;
+                            blue = p;
                             break;
                         }
                     case 1:
                         {
-                            f = r1;
-                            v = L;
-                            z = p;
+                            red = q;
+                            green = L;
+                            blue = p;
                             break;
                         }
                     case 2:
                         {
-                            f = p;
-                            v = L;
-                            z = t;
+                            red = p;
+                            green = L;
+                            blue = t;
                             break;
                         }
                     case 3:
                         {
-                            f = p;
-                            v = r1;
-                            z = L;
+                            red = p;
+                            green = q;
+                            blue = L;
                             break;
                         }
                     case 4:
                         {
-                            f = t;
-                            v = p;
-                            z = L;
+                            red = t;
+                            green = p;
+                            blue = L;
                             break;
                         }
                     case 5:
                         {
-                            f = L;
-                            v = p;
-                            z = r1;
+                            red = L;
+                            green = p;
+                            blue = q;
                             break;
                         }
                     default:
                         {
-                            f = 0; v = 0; z = 0;
+                            red = 0; green = 0; blue = 0;
                             break;
                         }
                 }
             }
-            return Color.FromArgb((int)(f * 255), (int)(v * 255), (int)(z * 255));
+            return Color.FromArgb((int)(red * 255), (int)(green * 255), (int)(blue * 255));
         }
         public static Color Get(this PresetColor color)
         {
@@ -930,102 +930,102 @@ namespace ImportPptx
             Color r = Color.Black;
             if (theme.IsNotNull() && theme.Theme.IsNotNull())
             {
-                IEnumerable<ExtraColorScheme> ecses = new List<ExtraColorScheme>();
+                IEnumerable<ExtraColorScheme> extraColorSchemes = new List<ExtraColorScheme>();
                 if (theme.Theme.ExtraColorSchemeList.IsNotNull())
                 {
-                    ecses = theme.Theme.ExtraColorSchemeList.Descendants<ExtraColorScheme>();
+                    extraColorSchemes = theme.Theme.ExtraColorSchemeList.Descendants<ExtraColorScheme>();
                 }
 
-                var colorX = theme.Theme.ThemeElements.ColorScheme;
+                var colorScheme = theme.Theme.ThemeElements.ColorScheme;
                 ColorSchemeIndexValues? value = null;
                 
-                var exS = ecses.Where(x => x.ColorScheme != null && x.ColorScheme.Name == colorX.Name).FirstOrDefault();
-                if (exS.IsNotNull())
+                var extraColorScheme = extraColorSchemes.Where(x => x.ColorScheme != null && x.ColorScheme.Name == colorScheme.Name).FirstOrDefault();
+                if (extraColorScheme.IsNotNull())
                 {
-                    colorX = exS.ColorScheme;
-                    if (exS.ColorMap.IsNotNull())
+                    colorScheme = extraColorScheme.ColorScheme;
+                    if (extraColorScheme.ColorMap.IsNotNull())
                     {
-                        var ap = exS.ColorMap;
+                        var colorMap = extraColorScheme.ColorMap;
                         switch (color.Val.Value)
                         {
                             case SchemeColorValues.Accent1:
                                 {
-                                    value = ap.Accent1.Value;
+                                    value = colorMap.Accent1.Value;
                                     break;
                                 }
                             case SchemeColorValues.Accent2:
                                 {
-                                    value = ap.Accent2.Value;
+                                    value = colorMap.Accent2.Value;
                                     break;
                                 }
                             case SchemeColorValues.Accent3:
                                 {
-                                    value = ap.Accent3.Value;
+                                    value = colorMap.Accent3.Value;
                                     break;
                                 }
                             case SchemeColorValues.Accent4:
                                 {
-                                    value = ap.Accent4.Value;
+                                    value = colorMap.Accent4.Value;
                                     break;
                                 }
                             case SchemeColorValues.Accent5:
                                 {
-                                    value = ap.Accent5.Value;
+                                    value = colorMap.Accent5.Value;
                                     break;
                                 }
                             case SchemeColorValues.Accent6:
                                 {
-                                    value = ap.Accent6.Value;
+                                    value = colorMap.Accent6.Value;
                                     break;
                                 }
                             case SchemeColorValues.Hyperlink:
                                 {
-                                    value = ap.Hyperlink.Value;
+                                    value = colorMap.Hyperlink.Value;
                                     break;
                                 }
                             case SchemeColorValues.FollowedHyperlink:
                                 {
-                                    value = ap.FollowedHyperlink.Value;
+                                    value = colorMap.FollowedHyperlink.Value;
                                     break;
                                 }
                             case SchemeColorValues.Text1:
                                 {
-                                    value = ap.Text1.Value;
+                                    value = colorMap.Text1.Value;
                                     break;
                                 }
                             case SchemeColorValues.Background1:
                                 {
-                                    value = ap.Background1.Value;
+                                    value = colorMap.Background1.Value;
                                     break;
                                 }
                             case SchemeColorValues.Text2:
                                 {
-                                    value = ap.Text2.Value;
+                                    value = colorMap.Text2.Value;
                                     break;
                                 }
                             case SchemeColorValues.Background2:
                                 {
-                                    value = ap.Background2.Value;
+                                    value = colorMap.Background2.Value;
                                     break;
                                 }
                             case SchemeColorValues.Light1:
                                 {
-                                    value = ap.Background1.Value;
+                                    value = colorMap.Background1.Value;
                                     break;
                                 }
                             case SchemeColorValues.Light2:
                                 {
-                                    value = ap.Background2.Value;
+                                    value = colorMap.Background2.Value;
                                     break;
                                 }
                             case SchemeColorValues.Dark1:
                                 {
-                                    value = ap.Text1.Value;
+                                    value = colorMap.Text1.Value;
                                     break;
                                 }
                             case SchemeColorValues.Dark2:
                                 {
-                                    value = ap.Text2.Value;
+                                    value = colorMap.Text2.Value;
                                     break;
                                 }
                             default:
@@ -1044,82 +1044,82 @@ namespace ImportPptx
                         {
                             case SchemeColorValues.Accent1:
                                 {
-                                    r = colorX.Accent1Color.Get();
+                                    r = colorScheme.Accent1Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Accent2:
                                 {
-                                    r = colorX.Accent2Color.Get();
+                                    r = colorScheme.Accent2Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Accent3:
                                 {
-                                    r = colorX.Accent3Color.Get();
+                                    r = colorScheme.Accent3Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Accent4:
                                 {
-                                    r = colorX.Accent4Color.Get();
+                                    r = colorScheme.Accent4Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Accent5:
                                 {
-                                    r = colorX.Accent5Color.Get();
+                                    r = colorScheme.Accent5Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Accent6:
                                 {
-                                    r = colorX.Accent6Color.Get();
+                                    r = colorScheme.Accent6Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Hyperlink:
                                 {
-                                    r = colorX.Hyperlink.Get();
+                                    r = colorScheme.Hyperlink.Get();
                                     break;
                                 }
                             case SchemeColorValues.FollowedHyperlink:
                                 {
-                                    r = colorX.FollowedHyperlinkColor.Get();
+                                    r = colorScheme.FollowedHyperlinkColor.Get();
                                     break;
                                 }
                             case SchemeColorValues.Text1:
                                 {
-                                    r = colorX.Dark1Color.Get();
+                                    r = colorScheme.Dark1Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Background1:
                                 {
-                                    r = colorX.Light1Color.Get();
+                                    r = colorScheme.Light1Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Text2:
                                 {
-                                    r = colorX.Dark2Color.Get();
+                                    r = colorScheme.Dark2Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Background2:
                                 {
-                                    r = colorX.Light2Color.Get();
+                                    r = colorScheme.Light2Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Light1:
                                 {
-                                    r = colorX.Light1Color.Get();
+                                    r = colorScheme.Light1Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Light2:
                                 {
-                                    r = colorX.Light2Color.Get();
+                                    r = colorScheme.Light2Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Dark1:
                                 {
-                                    r = colorX.Dark1Color.Get();
+                                    r = colorScheme.Dark1Color.Get();
                                     break;
                                 }
                             case SchemeColorValues.Dark2:
                                 {
-                                    r = colorX.Dark2Color.Get();
+                                    r = colorScheme.Dark2Color.Get();
                                     break;
                                 }
                             default:
@@ -1134,62 +1134,62 @@ namespace ImportPptx
                         {
                             case ColorSchemeIndexValues.Accent1:
                                 {
-                                    r = colorX.Accent1Color.Get();
+                                    r = colorScheme.Accent1Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Accent2:
                                 {
-                                    r = colorX.Accent2Color.Get();
+                                    r = colorScheme.Accent2Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Accent3:
                                 {
-                                    r = colorX.Accent3Color.Get();
+                                    r = colorScheme.Accent3Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Accent4:
                                 {
-                                    r = colorX.Accent4Color.Get();
+                                    r = colorScheme.Accent4Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Accent5:
                                 {
-                                    r = colorX.Accent5Color.Get();
+                                    r = colorScheme.Accent5Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Accent6:
                                 {
-                                    r = colorX.Accent6Color.Get();
+                                    r = colorScheme.Accent6Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Dark1:
                                 {
-                                    r = colorX.Dark1Color.Get();
+                                    r = colorScheme.Dark1Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Dark2:
                                 {
-                                    r = colorX.Dark2Color.Get();
+                                    r = colorScheme.Dark2Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.FollowedHyperlink:
                                 {
-                                    r = colorX.FollowedHyperlinkColor.Get();
+                                    r = colorScheme.FollowedHyperlinkColor.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Hyperlink:
                                 {
-                                    r = colorX.Hyperlink.Get();
+                                    r = colorScheme.Hyperlink.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Light1:
                                 {
-                                    r = colorX.Light1Color.Get();
+                                    r = colorScheme.Light1Color.Get();
                                     break;
                                 }
                             case ColorSchemeIndexValues.Light2:
                                 {
-                                    r = colorX.Light2Color.Get();
+                                    r = colorScheme.Light2Color.Get();
                                     break;
                                 }
                             default:
@@ -1407,7 +1407,7 @@ namespace ImportPptx
         public static resourceInfo CopyFileTo(this Uri url, string desDir)
         {
             resourceInfo r=new resourceInfo();
-            if (url.Exsist()&& Directory.Exists(desDir))
+            if (url.Exists()&& Directory.Exists(desDir))
             {
                 r = new resourceInfo(url.LocalPath);
             }           
@@ -1551,7 +1551,7 @@ namespace ImportPptx
         public static string GetMd5(this Uri url)
         {
             var md5 = string.Empty;
-            if (url.Exsist())
+            if (url.Exists())
             {
                 md5 = url.LocalPath.MD5();
             }
@@ -1576,16 +1576,16 @@ namespace ImportPptx
             return md5;
         }
 
-        public static bool Exsist(this Uri file)
+        public static bool Exists(this Uri file)
         {
-            var exsit = false;
+            var exists = false;
             try
             {
-                exsit = file.IsFile && File.Exists(file.LocalPath);
+                exists = file.IsFile && File.Exists(file.LocalPath);
             }catch(Exception e)
             {
             }
-            return exsit;
+            return exists;
         }
 
         public static byte[] GetByteContent(this string file)
@@ -1825,21 +1825,21 @@ namespace ImportPptx
             }
             return lstr;
         }
-        public static List<McExtention> Get(this System.Text.RegularExpressions.MatchCollection mc)
+        public static List<MatchInfo> Get(this System.Text.RegularExpressions.MatchCollection mc)
         {
-            List<McExtention> lm = new List<McExtention>();
+            List<MatchInfo> matches = new List<MatchInfo>();
             if (mc != null)
             {
                 foreach (System.Text.RegularExpressions.Match item in mc)
                 {
-                    McExtention me = new McExtention();
-                    me.Index = item.Index;
-                    me.Length = item.Length;
-                    me.Value = item.Value;
-                    lm.Add(me);
+                    MatchInfo match = new MatchInfo();
+                    match.Index = item.Index;
+                    match.Length = item.Length;
+                    match.Value = item.Value;
+                    matches.Add(match);
                 }
             }
-            return lm;
+            return matches;
         }
     }
 

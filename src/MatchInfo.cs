@@ -2,9 +2,9 @@ using System;
 
 namespace ImportPptx
 {
-    public class McExtention
+    public class MatchInfo
     {
-        public McExtention()
+        public MatchInfo()
         {
 
         }

@@ -150,8 +150,7 @@ namespace ImportPptx
         {
             bool needRemove = false;
             bool need2Save = false;
-            bool isEditable = isNeedRemove;
-            using (PresentationDocument document = PresentationDocument.Open(pptxFilename, isEditable))
+            using (PresentationDocument document = PresentationDocument.Open(pptxFilename, isNeedRemove))
             {
                 var slideIds = document.GetAllSlide();
                 if (slideIds.IsNotNull())
@@ -538,10 +537,8 @@ namespace ImportPptx
         private int addEmphasisPathAnchorPoint(double dx, double dy, JArray anchorsArray, double shapeCenterX, double shapeCenterY, double slideWidth, double slideHeight)
         {
             //目标坐标转换
-            double x = shapeCenterX + dx * slideWidth;
-            double y = shapeCenterY + dy * slideHeight;
-            x = (shapeCenterX + dx * slideWidth * ExternInfo.CreateInstance().zoomInOut.X());
-            y = (shapeCenterY + dy * slideHeight * ExternInfo.CreateInstance().zoomInOut.Y());
+            double x = shapeCenterX + dx * slideWidth * ExternInfo.CreateInstance().zoomInOut.X();
+            double y = shapeCenterY + dy * slideHeight * ExternInfo.CreateInstance().zoomInOut.Y();
 
             JObject anchorObj = new JObject();
             anchorObj["anchorPoint"] = string.Format("{0:0.###},{1:0.###}", x, y);
@@ -659,7 +656,7 @@ namespace ImportPptx
 
             foreach (JObject shapeObj in shapeArray)
             {
-                var animationsJson = (JObject)((JObject)shapeObj)["animations"];
+                var animationsJson = (JObject)shapeObj["animations"];
 
                 updateAnimationTriggerSourceShapeId(animationsJson, "appearance", oldNewShapeIdMap);
                 updateAnimationTriggerSourceShapeId(animationsJson, "disappearance", oldNewShapeIdMap);

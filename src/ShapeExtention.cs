@@ -1615,8 +1615,7 @@ namespace ImportPptx
         public static SizeF GetConnectionExtent(this ConnectionShape shapeX)
         {
             //跟Function到这一步,没有再请求父元素,Extents要么存在要么自己计算.
-            SizeF result = new SizeF();
-            result = shapeX.ShapeProperties.Transform2D.Extents.Get();
+            SizeF result = shapeX.ShapeProperties.Transform2D.Extents.Get();
             if (result.Height == 0)
             {
                 if (shapeX.ShapeProperties != null)

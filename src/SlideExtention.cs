@@ -856,7 +856,6 @@ namespace ImportPptx
         #region shape8种类型节点
         public static JArray GetShapes(this SlidePart slide, UInt32 slideId, PresentationDocument openXmlDoc)
         {
-            JArray shapeList = new JArray();
             List<OpenXmlElement> shapeEles = slide.Slide.Descendants().GetShapes();
             return shapeEles.GetShapeObjects(slideId, openXmlDoc);
         }

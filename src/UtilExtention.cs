@@ -548,12 +548,12 @@ namespace ImportPptx
         }
         public static float Zoom(this int value)
         {
-            float r = (float)Math.Min(ExternInfo.CreateInstance().zoomInOut.X(), ExternInfo.CreateInstance().zoomInOut.Y());
+            float r = Math.Min(ExternInfo.CreateInstance().zoomInOut.X(), ExternInfo.CreateInstance().zoomInOut.Y());
             return value * r;
         }
         public static float Zoom(this float value)
         {
-            float r = (float)Math.Min(ExternInfo.CreateInstance().zoomInOut.X(), ExternInfo.CreateInstance().zoomInOut.Y());
+            float r = Math.Min(ExternInfo.CreateInstance().zoomInOut.X(), ExternInfo.CreateInstance().zoomInOut.Y());
             return value * r;
         }
 
@@ -592,8 +592,8 @@ namespace ImportPptx
             PointF sr = pos;
             if (pos.IsNotNull())
             {
-                var xOffset =(float) ExternInfo.CreateInstance().zoomOffset.Width;
-                var yOffset =(float) ExternInfo.CreateInstance().zoomOffset.Height;
+                var xOffset = ExternInfo.CreateInstance().zoomOffset.Width;
+                var yOffset = ExternInfo.CreateInstance().zoomOffset.Height;
                 sr = new PointF(pos.X.ZoomX()+xOffset, pos.Y.ZoomY()+yOffset);
             }
             return sr;
@@ -800,7 +800,6 @@ namespace ImportPptx
 
         public static Color Get(this HslColor color)
         {
-            Color r = Color.Black;
             double red, green, blue;
             double H = (int)color.HueValue / 60000d % 360, S = (int)color.SatValue / 100000d, L = (int)color.LumValue / 100000d;
             double V = L + S * Math.Min(L, 1 - L); // HSL as the value and saturation of the HSV form below
@@ -888,7 +887,6 @@ namespace ImportPptx
         }
         public static Color Get(this RgbColorModelHex color)
         {
-            Color r = Color.Black;
             return ColorTranslator.FromHtml("#" + color.Val.Value);
         }
 
@@ -899,7 +897,6 @@ namespace ImportPptx
 
         public static Color Get(this RgbColorModelPercentage color)
         {
-            Color r = Color.Black;
             return Color.FromArgb((int)(color.RedPortion * 255L / 100000), (int)(color.GreenPortion * 255L / 100000), (int)(color.BluePortion * 255L / 100000));
         }
         public static Color Get(this Color2Type color)
@@ -1218,10 +1215,9 @@ namespace ImportPptx
             if (tint.IsNotNull() && tint.Val.IsNotNull())
             {
                 double tintv = tint.Val.Value / 100000d;
-                var ori = r;
-                var R = ori.R + (255 - ori.R) * (1 - tintv);
-                var G = ori.G + (255 - ori.G) * (1 - tintv);
-                var B = ori.B + (255 - ori.B) * (1 - tintv);
+                var R = r.R + (255 - r.R) * (1 - tintv);
+                var G = r.G + (255 - r.G) * (1 - tintv);
+                var B = r.B + (255 - r.B) * (1 - tintv);
                 r = Color.FromArgb((int)Math.Round(R), (int)Math.Round(G), (int)Math.Round(B));
             }
 
@@ -1534,7 +1530,6 @@ namespace ImportPptx
 
         public static string GetExt(this string file)
         {
-            string ext = string.Empty;
             return System.IO.Path.GetExtension(file).ToLower();
         }
 

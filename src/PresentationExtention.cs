@@ -22,14 +22,14 @@ namespace ImportPptx
         /// <summary>
         /// 获取图形偏移范围
         /// </summary>
-        public static System.Drawing.SizeF GetExtend(this NetOffice.PowerPointApi.Shape shape)
+        public static System.Drawing.SizeF GetExtent(this NetOffice.PowerPointApi.Shape shape)
         {
-            System.Drawing.SizeF extend = default(System.Drawing.SizeF);
+            System.Drawing.SizeF extent = default(System.Drawing.SizeF);
             if (shape.IsNotNull())
             {
-                extend = new System.Drawing.SizeF(shape.Width * 4 / 3, shape.Height * 4 / 3);
+                extent = new System.Drawing.SizeF(shape.Width * 4 / 3, shape.Height * 4 / 3);
             }
-            return extend;
+            return extent;
         }
 
         /// <summary>
@@ -120,9 +120,9 @@ namespace ImportPptx
                                     }
                                     //根据Shape的大小生成Png文件
                                     var zoomInOut = ExternInfo.CreateInstance().zoomInOut;
-                                    float tmp_2Point = 4f / 3;
+                                    float pointToPixel = 4f / 3;
                                     tempShape.Export(shapeFilename, NetOffice.PowerPointApi.Enums.PpShapeFormat.ppShapeFormatPNG,
-                                        slide.Master.Width * tmp_2Point*zoomInOut.Width, slide.Master.Height * tmp_2Point*zoomInOut.Height,
+                                        slide.Master.Width * pointToPixel*zoomInOut.Width, slide.Master.Height * pointToPixel*zoomInOut.Height,
                                         NetOffice.PowerPointApi.Enums.PpExportMode.ppRelativeToSlide);
                                     rInfo = new resourceInfo(shapeFilename);
                                     break;

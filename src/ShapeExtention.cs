@@ -417,13 +417,13 @@ namespace ImportPptx
                         //自定义形状
                         resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, shapeX.GetShapeId());
                         NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
-                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
+                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtent().Zoom()));
                     }
                     else if (shapeX.ShapeProperties.GetFirstChild<PresetGeometry>().IsNotNull() && !((shapeX.ShapeProperties.GetFirstChild<PresetGeometry>().Preset == ShapeTypeValues.Rectangle) && (!string.IsNullOrEmpty(shapeX.InnerText))))
                     {
                         resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, shapeX.GetShapeId());
                         NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
-                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
+                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtent().Zoom()));
                     }
                     else if (!string.IsNullOrEmpty(shapeX.InnerText))
                     {
@@ -434,7 +434,7 @@ namespace ImportPptx
                     {
                         resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, shapeX.GetShapeId());
                         NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, shapeX.GetShapeId());
-                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
+                        sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtent().Zoom()));
                     }
                 }
             }
@@ -525,7 +525,7 @@ namespace ImportPptx
                     //如果有NetOffice版本的presentation则会取用过来			
                     resourceInfo res = ExternInfo.CreateInstance().presentation.ExportShape(ExternInfo.CreateInstance().resourceDir, slideId, ShapeExtention.GetPictureId(shapeX));
                     NetOffice.PowerPointApi.Shape pptShape = ExternInfo.CreateInstance().presentation.GetShape(slideId, ShapeExtention.GetPictureId(shapeX));
-                    sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtend().Zoom()));
+                    sp = sp.appendAdd(res.GetJson(pptShape.GetOffset().Zoom(), pptShape.GetExtent().Zoom()));
                 }
                 else
                 {

@@ -1762,12 +1762,12 @@ namespace ImportPptx
 
                 using (FileStream fs = new FileStream(filename, FileMode.CreateNew))
                 {
-                    byte[] annoByte = new byte[1024];
-                    int j = stream.Read(annoByte, 0, annoByte.Length);
+                    byte[] buffer = new byte[1024];
+                    int j = stream.Read(buffer, 0, buffer.Length);
                     while (j > 0)
                     {
-                        fs.Write(annoByte, 0, j);
-                        j = stream.Read(annoByte, 0, annoByte.Length);
+                        fs.Write(buffer, 0, j);
+                        j = stream.Read(buffer, 0, buffer.Length);
                     }
                     fs.Flush();
                     fs.Close();

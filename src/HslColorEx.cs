@@ -80,7 +80,7 @@ namespace ImportPptx
         public void applyLumModulation(int value)
         {
             double realVal = value / 100000.0;
-            this.LumValue.Value = (int)(this.LumValue.Value * (realVal - 0.04));
+            this.LumValue.Value = (int)(this.LumValue.Value * realVal);
         }
 
     }

@@ -70,8 +70,9 @@ namespace ImportPptx
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    AppLogger.LogEx("Presentationextention.GetShape", e);
                 }
             }
             return shape;
@@ -110,7 +111,7 @@ namespace ImportPptx
                                 if (tempShape.Id == shapeId)
                                 {
                                     string shapeFilename = Guid.NewGuid().ToString().Replace("{", "").Replace("}", "").Replace("-", "") + ".png";
-                                    shapeFilename = UtilExtention.GetOutterFile(shapeFilename, System.IO.Path.GetTempPath());
+                                    shapeFilename = UtilExtention.GetOutterFile(shapeFilename, desDir);
                                     try
                                     {
                                         tempShape.Rotation = 0f;
@@ -131,8 +132,9 @@ namespace ImportPptx
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    AppLogger.LogEx("Presentationextention.ExportShape", e);
                 }
             }
             return rInfo;
@@ -169,7 +171,7 @@ namespace ImportPptx
                             }
                             //根据slide的大小生成Png文件
                             string shapeFilename = Guid.NewGuid().ToString().Replace("{", "").Replace("}", "").Replace("-", "") + ".png";
-                            shapeFilename = UtilExtention.GetOutterFile(shapeFilename, System.IO.Path.GetTempPath());
+                            shapeFilename = UtilExtention.GetOutterFile(shapeFilename, desDir);
                             slide.Export(shapeFilename, "PNG", slide.Master.Width * 3, slide.Master.Height * 3);
                             rInfo = new resourceInfo(shapeFilename);
                             break;

@@ -1159,7 +1159,7 @@ namespace ImportPptx
                     }
                     if (Convert.ToDouble(propertiesJson["fontsize"]) == 0)
                     {
-                        float fontSize = defaultRunProperties.FontSize;
+                        float fontSize = defaultRunProperties.FontSize.Get();
                         if (fontSize != 0)
                         {
                             propertiesJson["fontsize"] = (fontSize / 100).Zoom();
@@ -1575,10 +1575,10 @@ namespace ImportPptx
             else
             {
                 var shape = ((((shapeX.GetSlidePart().SlideLayoutPart.SlideMasterPart.SlideMaster.GetFirstChild<CommonSlideData>()).ShapeTree))
-                              .Descendants<Shape>().Where(x => x.NonVisualShapeProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape.Type.Value
-                                            == shapeX.NonVisualGraphicFrameProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape.Type.Value
-                                            && x.NonVisualShapeProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape.Index.Value
-                                            == shapeX.NonVisualGraphicFrameProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape.Index.Value)).FirstOrDefault();
+                              .Descendants<Shape>().Where(x => x.NonVisualShapeProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape?.Type?.Value
+                                            == shapeX.NonVisualGraphicFrameProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape.Type?.Value
+                                            && x.NonVisualShapeProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape?.Index?.Value
+                                            == shapeX.NonVisualGraphicFrameProperties.ApplicationNonVisualDrawingProperties.PlaceholderShape.Index?.Value)).FirstOrDefault();
                 SizeF size = shape.GetShapeExtent().Zoom();
                 PointF offset = shape.GetShapeOffset().Zoom();
                 result["BoundingBox"] = $"{offset.X:0.###},{offset.Y:0.###},{offset.X + size.Width:0.###},{offset.Y + size.Height:0.###}";
@@ -1623,7 +1623,7 @@ namespace ImportPptx
                     var outline = shapeX.ShapeProperties.Descendants<DocumentFormat.OpenXml.Drawing.Outline>().FirstOrDefault();
                     if (outline != null)
                     {
-                        result.Height = outline.Width.GetPix().Zoom();
+                        result.Height = outline.Width.GetPix();
                     }
                 }
 

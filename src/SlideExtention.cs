@@ -377,7 +377,7 @@ namespace ImportPptx
                 FadeTransition fadeTransition = transition.GetFirstChild<FadeTransition>();
                 if ( UtilExtention.IsNotNull(fadeTransition) )
                 {
-                    if ( !UtilExtention.IsNull(fadeTransition.ThroughBlack) )
+                    if ( UtilExtention.IsTrue(fadeTransition.ThroughBlack) )
                     {
                         effectJson["effect_type"] = "EFFECT_FADEOUT";
                         effectJson["effect_direction"] = "BLACKMID";
@@ -511,7 +511,7 @@ namespace ImportPptx
                         var delayCondition = ctn.StartConditionList.GetFirstChild<DocumentFormat.OpenXml.Presentation.Condition>();
                         if ( UtilExtention.IsNotNull(delayCondition) )
                         {
-                            delayTime = Double.Parse(delayCondition.Delay);
+                            Double.TryParse(delayCondition.Delay, out delayTime);
                         }
 
                         double durationTime = 1000; //动画的持续时间

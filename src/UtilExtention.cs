@@ -1345,7 +1345,7 @@ namespace ImportPptx
                     }
                 case SystemColorValues.InfoBack:
                     {
-                        r = SystemColors.InfoText;
+                        r = SystemColors.Info;
                         break;
                     }
                 case SystemColorValues.HotLight:
@@ -1375,7 +1375,7 @@ namespace ImportPptx
                     }
                 case SystemColorValues.Background:
                     {
-                        r = SystemColors.GrayText;
+                        r = SystemColors.Desktop;
                         break;
                     }
                 default:
@@ -1414,13 +1414,16 @@ namespace ImportPptx
             resourceInfo r=new resourceInfo();
             try {
                 var destfile = stream.GetFileName().GetOutterFile( desDir);
-                if (stream.GetStream().Save(destfile))
+                using (var partStream = stream.GetStream())
                 {
-                    r = new resourceInfo(destfile);
+                    if (partStream.Save(destfile))
+                    {
+                        r = new resourceInfo(destfile);
+                    }
                 }
             } catch (Exception e)
             {
-
+                AppLogger.LogEx("UtilExtention.CopyStreamTo", e);
             }
             return r;
         }
@@ -1432,12 +1435,16 @@ namespace ImportPptx
             {
                 var md5file = stream.GetFileName(name);
                 var destfile =md5file.GetOutterFile( desDir);
-                if (stream.GetStream().Save(destfile))
+                using (var partStream = stream.GetStream())
                 {
-                    r = new resourceInfo(destfile);
+                    if (partStream.Save(destfile))
+                    {
+                        r = new resourceInfo(destfile);
+                    }
                 }
             }
             catch (Exception e) {
+                AppLogger.LogEx("UtilExtention.CopyStreamTo", e);
             }
             return r;
         }
@@ -1484,11 +1491,17 @@ namespace ImportPptx
         }
         public static string GetMd5FileName(this DataPart stream)
         {
-            return stream.GetStream().GetMd5() + stream.Uri.GetExt();
+            using (var partStream = stream.GetStream())
+            {
+                return partStream.GetMd5() + stream.Uri.GetExt();
+            }
         }
 
         public static string GetMd5FileName(this ImagePart imagepart) {
-            return imagepart.GetStream().GetMd5() + imagepart.Uri.GetExt();
+            using (var partStream = imagepart.GetStream())
+            {
+                return partStream.GetMd5() + imagepart.Uri.GetExt();
+            }
         }
 
         public static string GetMd5FileName(this Uri url)
@@ -1776,7 +1789,7 @@ namespace ImportPptx
             }
             catch (Exception e)
             {
-
+                AppLogger.LogEx("UtilExtention.Save", e);
             }
             return result;
         }

@@ -71,6 +71,10 @@ namespace ImportPptx.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(run.Resource(items[0])));
             Assert.Equal(new byte[] { 4, 5, 6 }, File.ReadAllBytes(run.Resource(items[1])));
             Assert.Equal(new byte[] { 7, 8, 9 }, File.ReadAllBytes(run.Resource(items[2])));
+            File.Delete(Importer.Log);
+            Assert.Equal(0, run.Run("deck.pptx", "missing", "out.json", "1920,1080", "1").ExitCode); // no resource folder: what can't be written is logged
+            Assert.Contains("UtilExtention.Save", File.ReadAllText(Importer.Log));
+            Assert.Contains("Presentationextention.ExportShape", File.ReadAllText(Importer.Log));
         }
 
         [Fact]
@@ -89,12 +93,16 @@ namespace ImportPptx.Tests
                 + "<mc:AlternateContent><mc:Choice Requires=\"a14\">" + Deck.Sp(11, "rect", "<a:p><a14:m><m:oMathPara xmlns:m=\"http://schemas.openxmlformats.org/officeDocument/2006/math\"><m:oMath><m:r><m:t>x</m:t></m:r></m:oMath></m:oMathPara></a14:m></a:p>").Replace("<p:cNvSpPr/>", "<p:cNvSpPr txBox=\"1\"/>")
                 + "</mc:Choice><mc:Fallback>" + Deck.Sp(11, "rect", "<a:p><a:r><a:t>x</a:t></a:r></a:p>") + "</mc:Fallback></mc:AlternateContent>"));
 
+            var before = Directory.GetFiles(Path.GetTempPath(), "*.png");
+
             var run = new Importer().Import(deck);
             var items = run.Items(0);
 
+            Assert.Equal(before, Directory.GetFiles(Path.GetTempPath(), "*.png")); // exported into the resource folder
             Assert.Equal(8, items.Count); // ellipse, arrow, custom shape, group, connector, table, chart, equation
             Assert.All(items, x => Assert.EndsWith(".png", run.Resource(x)));
             Assert.All(items, x => Assert.Equal("HHImagePic", (string)x["Type"]));
+            Assert.Equal("0,0,192,8", (string)items[4]["BoundingBox"]); // the straight connector: 1 inch long, its 3 pt line high
         }
     }
 }

@@ -21,8 +21,11 @@ namespace ImportPptx.Tests
                 d.AddSlide().Write("", Bg("<a:gradFill><a:gsLst><a:gs pos=\"0\"><a:srgbClr val=\"FF0000\"/></a:gs><a:gs pos=\"100000\"><a:srgbClr val=\"0000FF\"/></a:gs></a:gsLst></a:gradFill>"));
             });
 
+            var before = Directory.GetFiles(Path.GetTempPath(), "*.png");
+
             var slides = new Importer().Import(deck).Slides;
 
+            Assert.Equal(before, Directory.GetFiles(Path.GetTempPath(), "*.png")); // the slide is exported into the resource folder
             Assert.Equal("#336699", (string)slides[0]["color"]);
             foreach (var slide in slides.Skip(1))
             {
@@ -59,6 +62,7 @@ namespace ImportPptx.Tests
                 "<p:transition spd=\"med\"><p:fade thruBlk=\"1\"/></p:transition>",
                 "<p:transition spd=\"slow\"><p:push dir=\"u\"/></p:transition>",
                 "<p:transition><p:cover dir=\"ld\"/></p:transition>",
+                "<p:transition><p:fade thruBlk=\"0\"/></p:transition>",
                 "<p:transition><p:pull dir=\"r\"/></p:transition>",
                 "<p:transition><p:strips dir=\"ru\"/></p:transition>",
                 "<mc:AlternateContent><mc:Choice Requires=\"p14\"><p:transition p14:dur=\"1500\"><p14:warp dir=\"in\"/></p:transition></mc:Choice><mc:Fallback><p:transition><p:fade/></p:transition></mc:Fallback></mc:AlternateContent>",
@@ -73,11 +77,11 @@ namespace ImportPptx.Tests
 
             var slides = new Importer().Import(deck).Slides;
 
-            Assert.Equal(new[] { "EFFECT_FADEOUT BLACKMID 0.75", "EFFECT_PROMOTE UP 1", "EFFECT_COVER LEFTDOWN 0.5", "EFFECT_UNCOVER RIGHT 0.5", "EFFECT_COVER SMOOTH 0.5", "EFFECT_SCALE ENLARGE 1.5" },
+            Assert.Equal(new[] { "EFFECT_FADEOUT BLACKMID 0.75", "EFFECT_PROMOTE UP 1", "EFFECT_COVER LEFTDOWN 0.5", "EFFECT_FADEOUT SMOOTH 0.5", "EFFECT_UNCOVER RIGHT 0.5", "EFFECT_COVER SMOOTH 0.5", "EFFECT_SCALE ENLARGE 1.5" },
                 slides.Select(x => $"{x["effect_type"]} {x["effect_direction"]} {x["effect_time"]}"));
         }
 
-        private static string Effect(int id, string preset, string nodeType, int delay, int spid, string behaviour = "")
+        private static string Effect(int id, string preset, string nodeType, string delay, int spid, string behaviour = "")
         {
             return $"<p:par><p:cTn id=\"{id}\" {preset} fill=\"hold\" nodeType=\"{nodeType}\"><p:stCondLst><p:cond delay=\"{delay}\"/></p:stCondLst><p:childTnLst>"
                 + $"<p:set><p:cBhvr><p:cTn id=\"{id + 1}\" dur=\"750\"/><p:tgtEl><p:spTgt spid=\"{spid}\"/></p:tgtEl></p:cBhvr><p:to><p:strVal val=\"visible\"/></p:to></p:set>{behaviour}</p:childTnLst></p:cTn></p:par>";
@@ -89,13 +93,13 @@ namespace ImportPptx.Tests
             string paragraph = "<a:p><a:r><a:t>t</a:t></a:r></a:p>";
             string timing = "<p:timing><p:tnLst><p:par><p:cTn id=\"1\" dur=\"indefinite\" nodeType=\"tmRoot\"><p:childTnLst>"
                 + "<p:seq><p:cTn id=\"2\" dur=\"indefinite\" nodeType=\"mainSeq\"><p:childTnLst>"
-                + Effect(3, "presetID=\"2\" presetClass=\"entr\" presetSubtype=\"4\"", "clickEffect", 500, 2)
-                + Effect(5, "presetID=\"53\" presetClass=\"entr\" presetSubtype=\"16\"", "withEffect", 0, 4)
-                + Effect(7, "presetID=\"0\" presetClass=\"path\" presetSubtype=\"0\"", "afterEffect", 0, 4,
+                + Effect(3, "presetID=\"2\" presetClass=\"entr\" presetSubtype=\"4\"", "clickEffect", "500", 2)
+                + Effect(5, "presetID=\"53\" presetClass=\"entr\" presetSubtype=\"16\"", "withEffect", "indefinite", 4)
+                + Effect(7, "presetID=\"0\" presetClass=\"path\" presetSubtype=\"0\"", "afterEffect", "0", 4,
                     "<p:animMotion origin=\"layout\" path=\"M 0 0 L 0.25 0.5 E\"><p:cBhvr><p:cTn id=\"9\" dur=\"2000\"/><p:tgtEl><p:spTgt spid=\"4\"/></p:tgtEl></p:cBhvr></p:animMotion>")
                 + "</p:childTnLst></p:cTn></p:seq>"
                 + "<p:seq><p:cTn id=\"10\" nodeType=\"interactiveSeq\"><p:childTnLst>"
-                + Effect(11, "presetID=\"22\" presetClass=\"exit\" presetSubtype=\"8\"", "clickEffect", 0, 2)
+                + Effect(11, "presetID=\"22\" presetClass=\"exit\" presetSubtype=\"8\"", "clickEffect", "0", 2)
                 + "</p:childTnLst></p:cTn><p:nextCondLst><p:cond evt=\"onClick\" delay=\"0\"><p:tgtEl><p:spTgt spid=\"3\"/></p:tgtEl></p:cond></p:nextCondLst></p:seq>"
                 + "</p:childTnLst></p:cTn></p:par></p:tnLst></p:timing>";
             string deck = Deck.Make(d => d.Slide(0).Write(Deck.Sp(2, "rect", paragraph) + Deck.Sp(3, "rect", paragraph, x: 0, y: 0) + Deck.Sp(4, "rect", paragraph, x: 0, y: 0, cx: 914400, cy: 914400), after: timing));

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using DocumentFormat.OpenXml.Drawing;
 using Newtonsoft.Json.Linq;
@@ -41,14 +42,21 @@ namespace ImportPptx.Tests
         public void ColoursOfEveryModelReachTheRuns()
         {
             string Run(string colour) => $"<a:r><a:rPr><a:solidFill>{colour}</a:solidFill></a:rPr><a:t>c</a:t></a:r>";
-            string deck = Deck.Make(d => d.Slide(0).Write(Deck.Sp(2, paragraphs: "<a:p>"
-                + Run("<a:hslClr hue=\"7200000\" sat=\"100000\" lum=\"25000\"/>") + Run("<a:scrgbClr r=\"0\" g=\"0\" b=\"100000\"/>")
-                + Run("<a:schemeClr val=\"hlink\"><a:tint val=\"25000\"/></a:schemeClr>") + Run("<a:schemeClr val=\"accent2\"><a:lumMod val=\"100000\"/></a:schemeClr>") + "</a:p>")));
+            string deck = Deck.Make(d =>
+            {
+                d.Slide(0).Write(Deck.Sp(2, paragraphs: "<a:p>"
+                    + Run("<a:hslClr hue=\"7200000\" sat=\"100000\" lum=\"25000\"/>") + Run("<a:scrgbClr r=\"0\" g=\"0\" b=\"100000\"/>")
+                    + Run("<a:schemeClr val=\"hlink\"><a:tint val=\"25000\"/></a:schemeClr>") + Run("<a:schemeClr val=\"accent2\"><a:lumMod val=\"100000\"/></a:schemeClr>")
+                    + Run("<a:sysClr val=\"infoBk\" lastClr=\"FFFFE1\"/>") + Run("<a:sysClr val=\"background\" lastClr=\"000000\"/>") + "</a:p>"));
+                // theme defaults for shapes whose text has no size
+                d.Slide(0).SlideLayoutPart.SlideMasterPart.ThemePart.Theme.ObjectDefaults = new ObjectDefaults(new ShapeDefault(new ShapeProperties(), new BodyProperties(), new ListStyle(new DefaultParagraphProperties(new DefaultRunProperties()))));
+            });
 
             var line = (JArray)new Importer().Import(deck).Items(0).Single()["txt"]["content"][0]["line"];
 
-            // hsl(120, 100%, 25%); scRGB blue; a 25% tint of hlink #0000FF is a quarter of it over white; accent2 #C0504D back through HSL, at the 96% of its luminance that applyLumModulation keeps
-            Assert.Equal(new[] { "#007F00", "#0000FF", "#BFBFFF", "#BD4745" }, line.Select(x => (string)x["properties"]["color"]));
+            // hsl(120, 100%, 25%); scRGB blue; a 25% tint of hlink #0000FF is a quarter of it over white; accent2 #C0504D back through HSL at all its luminance; the tooltip and desktop colours
+            Assert.Equal(new[] { "#007F00", "#0000FF", "#BFBFFF", "#BF4E4D", ColorTranslator.ToHtml(Color.FromArgb(SystemColors.Info.ToArgb())), ColorTranslator.ToHtml(Color.FromArgb(SystemColors.Desktop.ToArgb())) },
+                line.Select(x => (string)x["properties"]["color"]));
         }
 
         [Fact]
